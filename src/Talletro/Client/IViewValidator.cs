@@ -1,0 +1,9 @@
+namespace Talletro.Client;
+
+/// <summary>
+/// Checks the view's input; a false result must stop a save.
+/// </summary>
+public interface IViewValidator
+{
+    bool DoValidate();
+}
