@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using HotChocolate.Types.Sorting;
 using Talletro.Shared.Models;
 
 namespace GraphQL.Client.Extensions
@@ -470,5 +469,17 @@ namespace GraphQL.Client.Extensions
         }
 
         #endregion IsDefinedUsePagingAttributeProperty
+
+        #region GetIncludePropertyName
+
+        // Include 대상 프로퍼티의 GraphQL 필드 이름 (x => x.Orders 는 "orders")
+        private static string? GetIncludePropertyName(Expression? expression)
+        {
+            // Only the last member counts, as in the selection: the field is nested by the
+            // include chain, not by the path.
+            return (expression as MemberExpression)?.Member.Name.ToCamelCase();
+        }
+
+        #endregion GetIncludePropertyName
     }
 }

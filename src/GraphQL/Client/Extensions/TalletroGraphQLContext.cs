@@ -595,7 +595,7 @@ public class TalletroGraphQLPaginationContext<T> : TalletroGraphQLContext where 
                 variableBuilder.Append(")");
             }
 
-            var queryResult = await GraphQLClient.SendQueryAsync($"{variableBuilder}{{{query}}}", arguments: Variables);
+            var queryResult = await GraphQLClient.SendQueryAsync($"{variableBuilder}{{{query}}}", variables: Variables);
 
             // Connection stays set after the call so callers can read pageInfo and totalCount.
             Connection = queryResult[queryName]?.ToObject<PaginationConnection<T>>();
