@@ -20,8 +20,12 @@ public class PaginationConnectionCollection
             _Values[key] = value;
     }
 
-    public PaginationConnection<T>? Get<T>() where T : IModelBase
-        => _QueryNames.TryGetValue(typeof(T), out var queryName) && _Values.TryGetValue(queryName, out var value)
+    /// <summary>
+    /// The connection asked for under the given query name, or else under the last one its type
+    /// was asked under, since one type can be asked for twice.
+    /// </summary>
+    public PaginationConnection<T>? Get<T>(string? queryName = null) where T : IModelBase
+        => (queryName ?? _QueryNames.GetValueOrDefault(typeof(T))) is { } name && _Values.TryGetValue(name, out var value)
             ? value?.ToObject<PaginationConnection<T>>()
             : null;
 }
