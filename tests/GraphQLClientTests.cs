@@ -1,3 +1,8 @@
+using System.Net;
+using System.Net.Sockets;
+using GraphQL.Client.Http;
+using GraphQL.Client.Serializer.Newtonsoft;
+
 namespace Talletro.Client.Tests;
 
 public class GraphQLClientTests(BizServerFixture server) : IClassFixture<BizServerFixture>
@@ -87,22 +92,27 @@ public class GraphQLClientTests(BizServerFixture server) : IClassFixture<BizServ
     [Fact]
     public async Task BusyWhileInFlightCancelAndDispose()
     {
-        var client = server.NewClient();
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var client = new GraphQLClient { Client = new GraphQLHttpClient($"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/graphql", new NewtonsoftJsonSerializer()) };
         var busy = new List<bool>();
         client.PropertyChanged += (_, e) => busy.Add(client.IsBusy);
 
-        var request = client.GetItems<AppDefinition>().Query();
+        var list = client.GetItems<AppDefinition>().Query();
+        var single = client.GetItem<AppDefinition>().Query();
         Assert.True(client.IsBusy);
-        await request;
+        client.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => list);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => single);
         Assert.False(client.IsBusy);
         Assert.Equal([true, false], busy);
 
-        var cancelled = client.GetItems<AppDefinition>().Query();
-        client.Cancel();
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
-        Assert.False(client.IsBusy);
+        var late = client.SendQueryAsync("{ appDefinitions { totalCount } }");
+        client.CancelAfter(TimeSpan.FromMilliseconds(50));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => late);
 
         client.Dispose();
+        silent.Stop();
         Assert.Null(client.Client);
         Assert.Null(await client.SendQueryAsync("{ appDefinitions { totalCount } }"));
         Assert.Null(await client.SaveItem(new AppDefinition { AppId = "x" }));

@@ -7,9 +7,9 @@ namespace Talletro.Shared.Models;
 /// </summary>
 public class AppDefinition : ModelBase
 {
-    [Display(Name = "앱 아이디"), Required]
+    [Display, Required]
     public string? AppId { get => Get<string?>(); set => Set(value); }
 
-    [Display(Name = "정렬 순서")]
+    [Display]
     public int SortOrder { get => Get(0); set => Set(value); }
 }
