@@ -46,7 +46,7 @@ public class GraphQLClientTests(BizServerFixture server) : IClassFixture<BizServ
         var client = await server.Seeded(("batch-A", 7), ("batch-B", 8));
 
         var result = await client.GetItems(
-            client.GetItems<AppDefinition>().Where(x => x.SortOrder == 7),
+            client.GetItems<AppDefinition>().Where(x => x.AppId!.StartsWith("batch-")).AddVariable("size", 1, "first"),
             client.GetItems<AppDefinition>().UseSplitQuery().Where(x => x.AppId!.StartsWith("batch-")).OrderBy(new SortInput(nameof(AppDefinition.AppId), SortEnumType.DESC)));
 
         Assert.Equal(["batch-A"], result.Get<AppDefinition>("appDefinitions").GetItems()!.Select(i => i.AppId));

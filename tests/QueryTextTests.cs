@@ -32,6 +32,13 @@ public class QueryTextTests
     }
 
     [Fact]
+    public void VariableTypesFollowTheirValues()
+    {
+        Assert.Equal(["String!", "Int!", "UUID!", "Boolean!", "SortEnumType!", "[String!]", "OrderInput!", null],
+            new object?[] { "a", 1, Guid.Empty, true, SortEnumType.ASC, new[] { "a" }, new Order(), null }.Select(TalletroGraphQLContext.ConvertGraphQLTypeName));
+    }
+
+    [Fact]
     public void SelectorPicksNamedMembers()
     {
         Expression<Func<Order, object>> anonymous = x => new { x.Id, x.Code };
