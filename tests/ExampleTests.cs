@@ -1,6 +1,7 @@
 using System.Globalization;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
+using Talletro.Shared.Extensions;
 using Talletro.Client.ViewModels;
 using Talletro.Example;
 using VagabondK.App;
@@ -65,6 +66,7 @@ public class ExampleTests(BizServerFixture server) : IClassFixture<BizServerFixt
         BasicShell.SetCurrentCultureCode("ko");
         Assert.Equal("ko", CultureInfo.CurrentUICulture.Name);
         Assert.Equal("ko", CultureInfo.DefaultThreadCurrentCulture!.Name);
+        Assert.Equal("저장하시겠습니까?", "Save?".ToMsg("저장하시겠습니까?"));
     }
 
     [Fact]
