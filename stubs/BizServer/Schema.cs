@@ -17,7 +17,7 @@ public class Query
     /// </summary>
     [UsePaging(IncludeTotalCount = true)]
     public IEnumerable<AppDefinition> GetAppDefinitionsAsSplitQuery(AppDefinitionFilterInput? where, List<AppDefinitionSortInput>? order, [Service] AppDefinitionStore store)
-        => store.Find(where, order);
+        => GetAppDefinitions(where, order, store);
 
     public AppDefinition? GetAppDefinition(AppDefinitionFilterInput? where, [Service] AppDefinitionStore store)
         => store.Find(where, null).FirstOrDefault();
