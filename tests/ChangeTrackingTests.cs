@@ -70,8 +70,8 @@ public class ChangeTrackingTests
         var bag = new GraphQLMutationBag();
         bag.InsertItems(OneOfEach().GetChanges(), addWithUpdate: true);
 
-        Assert.Equal("deleteAppDefinitions(items:$deletedAppDefinitions) addOrUpdateAppDefinitions(items:$updatedAppDefinitions)", Text(bag).Item1);
-        Assert.Equal(["A", "N"], bag.GetVariables()["updatedAppDefinitions"].Cast<AppDefinition>().Select(i => i.AppId));
+        Assert.Equal("deleteAppDefinitions(items:$deletedAppDefinitions) addOrUpdateAppDefinitions(items:$addOrUpdatedAppDefinitions)", Text(bag).Item1);
+        Assert.Equal(["A", "N"], bag.GetVariables()["addOrUpdatedAppDefinitions"].Cast<AppDefinition>().Select(i => i.AppId));
     }
 
     [Fact]
@@ -81,13 +81,17 @@ public class ChangeTrackingTests
         bag.AddItem(new AppDefinition { AppId = "1" });
         bag.AddItem(new AppDefinition { AppId = "2" });
         bag.UpdateItem(new AppDefinition { AppId = "3" });
-        bag.UpdateItem(new AppDefinition { AppId = "4" }, addWithUpdate: true);
+        bag.UpdateItem(new AppDefinition { AppId = "4" });
         bag.DeleteItems(new AppDefinition[0]);
+        var added = Rows.Loaded();
+        added.Add(new AppDefinition { AppId = "5" });
+        bag.InsertItems(added, addWithUpdate: true);
 
-        Assert.Equal(("addAppDefinitions(items:$addedAppDefinitions) updateAppDefinitions(items:$updatedAppDefinitions)",
-            "$addedAppDefinitions:[AppDefinitionInput] $updatedAppDefinitions:[AppDefinitionInput]"), Text(bag));
+        Assert.Equal(("addAppDefinitions(items:$addedAppDefinitions) updateAppDefinitions(items:$updatedAppDefinitions) addOrUpdateAppDefinitions(items:$addOrUpdatedAppDefinitions)",
+            "$addedAppDefinitions:[AppDefinitionInput] $updatedAppDefinitions:[AppDefinitionInput] $addOrUpdatedAppDefinitions:[AppDefinitionInput]"), Text(bag));
         Assert.Equal(["2", "1"], bag.GetVariables()["addedAppDefinitions"].Cast<AppDefinition>().Select(i => i.AppId));
         Assert.Equal(["4", "3"], bag.GetVariables()["updatedAppDefinitions"].Cast<AppDefinition>().Select(i => i.AppId));
+        Assert.Equal(["5"], bag.GetVariables()["addOrUpdatedAppDefinitions"].Cast<AppDefinition>().Select(i => i.AppId));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System.Globalization;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Serilog;
 using Talletro.Shared.Extensions;
 using Talletro.Client.ViewModels;
@@ -54,6 +55,7 @@ public class ExampleTests(BizServerFixture server) : IClassFixture<BizServerFixt
         Assert.Contains(shell.Registered, s => s.ServiceType == typeof(AppDefinitionMgt));
         Assert.Contains(shell.Registered, s => s.ServiceType == typeof(ProgressWait) && s.Lifetime == ServiceLifetime.Singleton);
         Assert.Same(shell, shell.Registered.Single(s => s.ServiceType == typeof(Shell)).ImplementationInstance);
+        Assert.Same(shell.AppInfo, shell.Registered.BuildServiceProvider().GetRequiredService<IOptions<AppInfo>>().Value);
 
         var screen = Open(shell);
         Assert.NotNull(screen.AppDefinitions.ItemsSource);
@@ -67,6 +69,13 @@ public class ExampleTests(BizServerFixture server) : IClassFixture<BizServerFixt
         Assert.Equal("ko", CultureInfo.CurrentUICulture.Name);
         Assert.Equal("ko", CultureInfo.DefaultThreadCurrentCulture!.Name);
         Assert.Equal("저장하시겠습니까?", "Save?".ToMsg("저장하시겠습니까?"));
+
+        var development = Path.Combine(AppContext.BaseDirectory, "appsettings.Development.json");
+        File.WriteAllText(development, """{ "Serilog": { "MinimumLevel": "Fatal" } }""");
+        _Output.GetStringBuilder().Clear();
+        try { Start<ShellWithMissingExtension>(); }
+        finally { File.Delete(development); }
+        Assert.DoesNotContain("LoadExtensions", _Output.ToString());
     }
 
     [Fact]

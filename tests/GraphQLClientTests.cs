@@ -14,9 +14,12 @@ public class GraphQLClientTests(BizServerFixture server) : IClassFixture<BizServ
 
         var item = await client.GetItem<AppDefinition>().FirstOrDefault(x => x.AppId == "one-B");
         var missing = await client.GetItem<AppDefinition>().Where(x => x.AppId == "none").Query();
+        var fallback = new AppDefinition();
+        var unsetVariable = await client.GetItem<AppDefinition>().AddVariable("unset").FirstOrDefault(x => x.AppId == "none", fallback);
 
         Assert.Equal(2, item!.SortOrder);
         Assert.Null(missing);
+        Assert.Same(fallback, unsetVariable);
         item.SortOrder = 3;
         Assert.Equal(ModelState.Modified, item.ModelState);
     }
@@ -47,7 +50,7 @@ public class GraphQLClientTests(BizServerFixture server) : IClassFixture<BizServ
 
         var result = await client.GetItems(
             client.GetItems<AppDefinition>().Where(x => x.AppId!.StartsWith("batch-")).AddVariable("size", 1, "first"),
-            client.GetItems<AppDefinition>().UseSplitQuery().Where(x => x.AppId!.StartsWith("batch-")).OrderBy(new SortInput(nameof(AppDefinition.AppId), SortEnumType.DESC)));
+            client.GetItems<AppDefinition>().UseSplitQuery().Where(x => x.AppId!.StartsWith("batch-")).AddVariable("size", 2, "first").OrderBy(new SortInput(nameof(AppDefinition.AppId), SortEnumType.DESC)));
 
         Assert.Equal(["batch-A"], result.Get<AppDefinition>("appDefinitions").GetItems()!.Select(i => i.AppId));
         Assert.Equal(["batch-B", "batch-A"], result.Get<AppDefinition>().GetItems()!.Select(i => i.AppId));

@@ -48,6 +48,9 @@ public class ModelAdaptorTests
         adaptor.CurrentItem = own;
         adaptor.CurrentItem = foreign;
         Assert.Null(adaptor.CurrentItem);
+        adaptor.CurrentItem = own;
+        adaptor.ItemsSource = Rows.Loaded("Y");
+        Assert.Null(adaptor.CurrentItem);
     }
 
     [Fact]
@@ -162,10 +165,15 @@ public class MasterDetailModelAdaptorTests
     [Fact]
     public void EmptyMasterSourceClearsMasterAndDetail()
     {
-        var details = new Dictionary<string, ModelCollection<AppDefinition>> { ["A"] = Rows.Loaded("a1") };
+        var details = new Dictionary<string, ModelCollection<AppDefinition>> { ["A"] = Rows.Loaded("a1"), ["C"] = Rows.Loaded("c1") };
         var adaptor = Adaptor(details);
         adaptor.SelectItem(adaptor.ItemsSource[0]);
         adaptor.SelectDetailItem(details["A"][0]);
+        adaptor.ItemsSource = Rows.Loaded("C");
+        Assert.Null(adaptor.CurrentItem);
+        Assert.Null(adaptor.DetailItemsSource);
+        adaptor.SelectItem(adaptor.ItemsSource[0]);
+        adaptor.SelectDetailItem(details["C"][0]);
 
         adaptor.ItemsSource = null!;
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq.Expressions;
 
 namespace Talletro.Client.Tests;
@@ -34,8 +35,8 @@ public class QueryTextTests
     [Fact]
     public void VariableTypesFollowTheirValues()
     {
-        Assert.Equal(["String!", "Int!", "UUID!", "Boolean!", "SortEnumType!", "[String!]", "OrderInput!", null],
-            new object?[] { "a", 1, Guid.Empty, true, SortEnumType.ASC, new[] { "a" }, new Order(), null }.Select(TalletroGraphQLContext.ConvertGraphQLTypeName));
+        Assert.Equal(["String!", "Int!", "UUID!", "Boolean!", "SortEnumType!", "[String!]", "[Int!]", "[UUID!]", "OrderInput!", null],
+            new object?[] { "a", 1, Guid.Empty, true, SortEnumType.ASC, new[] { "a" }, new[] { 1 }, new List<Guid>(), new Order(), null }.Select(TalletroGraphQLContext.ConvertGraphQLTypeName));
     }
 
     [Fact]
@@ -53,6 +54,8 @@ public class QueryTextTests
     {
         var code = "B";
         var bound = new { Id = 3 };
+        var price = 1.5m;
+        var date = new DateTime(2024, 1, 2, 3, 4, 5, DateTimeKind.Utc);
         return new()
         {
             { x => x.Id != 1, "id:{neq:1}" },
@@ -67,21 +70,34 @@ public class QueryTextTests
             { x => x.Code == null, "code:{eq:null}" },
             { x => x.Customer!.Name == "K", "customer:{name:{eq:\"K\"}}" },
             { x => x.Customer!.Address!.City == "Seoul", "customer:{address:{city:{eq:\"Seoul\"}}}" },
+            { x => !(x.Id > 1), "id:{ngt:1}" },
+            { x => !(x.Id != 1), "id:{eq:1}" },
+            { x => !(x.Id > 1 && x.Code == "A"), "or:[{id:{ngt:1}},{code:{neq:\"A\"}}]" },
+            { x => x.Active, "active:{eq:true}" },
+            { x => !x.Active || x.Id == 1, "or:[{active:{neq:true}},{id:{eq:1}}]" },
+            { x => x.Price > price && x.Price < 2.5m, "and:[{price:{gt:1.5}},{price:{lt:2.5}}]" },
+            { x => x.Created > date, "created:{gt:\"2024-01-02T03:04:05.0000000Z\"}" },
         };
     }
 
     [Theory, MemberData(nameof(Filters))]
     public void WhereExpressionBecomesFilter(Expression<Func<Order, bool>> condition, string expected)
-        => Assert.Equal(expected, condition.ToGraphQLFilterString());
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try { Assert.Equal(expected, condition.ToGraphQLFilterString()); }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
 
     [Fact]
     public void IncludeNestsThenIncludeInsideTheLastInclude()
     {
-        var context = new TalletroGraphQLContext<Order>()
+        var context = new TalletroGraphQLContext<Order>().AddVariable("orderId", 5, "id")
             .Include(x => x.Customer, c => c.Name!)
             .ThenInclude(c => c.Address, a => a.City!);
 
-        Assert.Equal("order{id code active  customer{name address{city}}}", context.GetQuery().Item2);
+        Assert.Equal("order(id:$orderId){id code active  customer{name address{city}}}", context.GetQuery().Item2);
+        Assert.Equal("order(id:$orderId){id code active  customer{name address{city}}}", context.GetQuery().Item2);
     }
 
     [Fact]

@@ -14,6 +14,8 @@ public class Order : ModelBase
     [Display] public Customer? Customer { get => Get<Customer?>(); set => Set(value); }
     [UsePaging] public IEnumerable<OrderLine>? Lines { get => Get<IEnumerable<OrderLine>?>(); set => Set(value); }
     public IEnumerable<OrderLine>? Notes { get => Get<IEnumerable<OrderLine>?>(); set => Set(value); }
+    public decimal Price { get => Get(0m); set => Set(value); }
+    public DateTime Created { get => Get(default(DateTime)); set => Set(value); }
 }
 
 public class Customer : ModelBase

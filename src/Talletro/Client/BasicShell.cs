@@ -49,11 +49,11 @@ public abstract class BasicShell : Shell<Page>
     /// <param name="services"></param>
     protected BasicShell(IServiceCollection services) : base(services)
     {
-        // The development file is optional and added first, so the required appsettings.json,
-        // added later, overrides any keys both files share.
+        // The development file is optional and added last, so it overrides any keys it shares
+        // with the required appsettings.json.
         var configurationBuilder = new ConfigurationBuilder()
-            .AddJsonFile("appsettings.Development.json", true, true)
-            .AddJsonFile("appsettings.json", false, true);
+            .AddJsonFile("appsettings.json", false, true)
+            .AddJsonFile("appsettings.Development.json", true, true);
         var configuration = configurationBuilder.Build();
         // The logger is set up before any other step so that failures while loading extensions
         // below can already be logged.
@@ -62,12 +62,9 @@ public abstract class BasicShell : Shell<Page>
             .CreateLogger();
         AppInfo = OnCreateAppInfo();
 
-        // This lambda only reassigns its own parameter, so the configured AppInfo instance keeps
-        // its default values.
-        services.Configure<AppInfo>(app =>
-        {
-            app = new(AppInfo.AppId, AppInfo.Name, AppInfo.ServerInfoList, AppInfo.AutoLoginUserName, AppInfo.AutoLoginPassword);
-        });
+        // The options hand out the shell's own AppInfo, so a service that asks for
+        // IOptions<AppInfo> gets its app id, servers and login settings.
+        services.AddSingleton(Microsoft.Extensions.Options.Options.Create(AppInfo));
 
         // The shell registers itself so that services resolved later can depend on it.
         services?.AddSingleton<Shell>(this);

@@ -126,12 +126,21 @@ namespace Talletro.Client
 
                 foreach (var request in requests)
                 {
+                    // A variable that an earlier request sends with another value is renamed in
+                    // this request, still feeding the same argument, so each request keeps its own
+                    // value. For example, {id:1} and then {id:2} send id=1 and id1=2.
+                    foreach (var (key, value) in request.Variables.Where(v => v.Value != null && variables.TryGetValue(v.Key, out var sent) && !Equals(sent, v.Value)).ToList())
+                    {
+                        var name = $"{key}{graphQLQueries.Count}";
+                        request.Variables.Remove(key);
+                        request.Variables[name] = value;
+                        request.ArgumentNames[name] = request.ArgumentNames.Remove(key, out var argName) ? argName : key;
+                    }
                     var (queryName, query) = request.GetQuery();
                     result.SetQueryName(request.Type, queryName);
                     graphQLQueries.Add(query);
-                    // Null-valued variables are dropped, and when two requests use the same key
-                    // the first value seen is kept. For example, a request with {id:1} followed by
-                    // one with {id:2} sends id=1 to both.
+                    // Null-valued variables are dropped, and a key that two requests share with
+                    // the same value is sent once.
                     variables = variables.Union(request.Variables.Where(pair => pair.Value != null))
                         .GroupBy(d => d.Key)
                         .ToDictionary(pair=>pair.Key, pair=> pair.FirstOrDefault().Value);
@@ -167,7 +176,7 @@ namespace Talletro.Client
             // callers must handle a null result.
             if (Client is null) return null;
 
-            CancellationTokenSource cancellationTokenSource = new();
+            using CancellationTokenSource cancellationTokenSource = new();
             AddCancellationTokenSource(cancellationTokenSource);
 
             try
@@ -206,7 +215,7 @@ namespace Talletro.Client
         {
             if (Client is null) return null;
 
-            CancellationTokenSource cancellationTokenSource = new();
+            using CancellationTokenSource cancellationTokenSource = new();
             AddCancellationTokenSource(cancellationTokenSource);
 
             try
@@ -266,7 +275,7 @@ namespace Talletro.Client
         {
             if (Client is null) return null;
 
-            CancellationTokenSource cancellationTokenSource = new();
+            using CancellationTokenSource cancellationTokenSource = new();
             AddCancellationTokenSource(cancellationTokenSource);
 
             try

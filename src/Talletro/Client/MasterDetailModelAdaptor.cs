@@ -84,9 +84,9 @@ namespace Talletro.Client
                     ((System.IInstantCommand)(this.AddCommand)).RaiseCanExecuteChanged();
                     ((System.IInstantCommand)(this.AddItemsCommand)).RaiseCanExecuteChanged();
                     ((System.IInstantCommand)(this.RemoveCommand)).RaiseCanExecuteChanged();
-                    // CurrentItem is reset only when the new source is null or empty. With a
-                    // non-empty source it keeps its previous value until it is set again.
-                    if (((this._ItemsSource?.Count ?? 0) == 0))
+                    // CurrentItem is reset when the new source is null or empty, or does not hold
+                    // it, so it never belongs to the previous source.
+                    if (((this._ItemsSource?.Count ?? 0) == 0) || this._CurrentItem?.GetOwner() != this._ItemsSource)
                     {
                         // Resetting CurrentItem raises CurrentItemChanged, which reloads the
                         // detail source for the empty master.
@@ -1100,7 +1100,7 @@ namespace Talletro.Client
                         this.DetailItemsSource.Remove(item);
                     }
                 }
-                else if ((this.CurrentItem != null))
+                else if ((this.CurrentDetailItem != null))
                 {
                     this.DetailItemsSource.Remove(this.CurrentDetailItem);
                 }

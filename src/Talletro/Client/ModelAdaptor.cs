@@ -53,9 +53,9 @@ public class ModelAdaptor<TModel> : INotifyPropertyChanged, IValidatableObject, 
                 ((IInstantCommand)AddItemsCommand).RaiseCanExecuteChanged();
                 ((IInstantCommand)RemoveCommand).RaiseCanExecuteChanged();
 
-                // An empty or null source also resets CurrentItem; a non-empty one keeps the old
-                // CurrentItem even though it belongs to the previous list.
-                if (_ItemsSource?.Count is not > 0)
+                // An empty or null source also resets CurrentItem, and so does a source that does
+                // not hold it, so CurrentItem never belongs to the previous list.
+                if (_ItemsSource?.Count is not > 0 || _CurrentItem?.GetOwner() != _ItemsSource)
                 {
                     CurrentItem = default;
                     SelectedItems.Clear();

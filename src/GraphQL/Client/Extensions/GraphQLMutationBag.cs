@@ -25,8 +25,8 @@ namespace GraphQL.Client.Extensions
             // again when the variables are serialized, so later changes to ModelState or to the
             // source collection affect what is sent.
             var delItems = items != null ? items.Where(i => i.ModelState == ModelState.Deleted) : null;
-            // With addWithUpdate, added records are excluded here and routed into the update set
-            // instead, sent through addOrUpdate.
+            // With addWithUpdate, added records are excluded here and routed, with the modified
+            // ones, into the set sent through addOrUpdate.
             var addItems = items != null ? items.Where(i => i.ModelState == ModelState.Added && !addWithUpdate) : null;
             var uptItems = items != null ? items.Where(i => i.ModelState == ModelState.Modified || (addWithUpdate && i.ModelState == ModelState.Added)) : null;
 
@@ -116,9 +116,9 @@ namespace GraphQL.Client.Extensions
 
             if (items != null && items.Any())
             {
-                var key = $"updated{pluraTypeName}";
-                // The query text is fixed by the first call for a type; a later call with a
-                // different addWithUpdate only adds items and keeps the original mutation name.
+                // Plain updates and addOrUpdate get keys of their own, so records sent with
+                // addWithUpdate are never joined to a plain update and left uncreated.
+                var key = addWithUpdate ? $"addOrUpdated{pluraTypeName}" : $"updated{pluraTypeName}";
                 var value = addWithUpdate ? $"addOrUpdate{pluraTypeName}(items:${key})" : $"update{pluraTypeName}(items:${key})";
 
                 if (Items.TryGetValue(key, out var initItems))

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http.Headers;
@@ -163,8 +164,15 @@ public static class SharedGraphQLExtensions
     /// </summary>
     public static string ToGraphQLFilterString<T>(this Expression<Func<T, bool>> condition)
     {
-        return ConditionToGraphQLWhere(condition?.Body, out int cnt, false);
+        return ConditionToGraphQLWhere(AsCondition(condition?.Body), out int cnt, false);
     }
+
+    /// <summary>
+    /// A bare boolean property used as a condition, as in x =&gt; x.Active or !x.Active, is
+    /// compared with true, so it writes a whole filter rather than an open field.
+    /// </summary>
+    private static Expression? AsCondition(Expression? expression)
+        => expression is MemberExpression && expression.Type == typeof(bool) ? Expression.Equal(expression, Expression.Constant(true)) : expression;
 
     /// <summary>
     /// Returns a fragment and reports in endCnt how many braces the caller must close. Each member
@@ -179,24 +187,24 @@ public static class SharedGraphQLExtensions
         {
             case ExpressionType.Not:
                 // The negation passes only through notFlag. Method calls add an "n" prefix, so
-                // !x.Name.Contains("a") becomes "ncontains". Comparisons ignore the flag, so a
-                // negated comparison is emitted un-negated.
-                sb.Append(ConditionToGraphQLWhere(((UnaryExpression)expression).Operand, out leftCnt, true));
+                // !x.Name.Contains("a") becomes "ncontains"; comparisons take their opposite
+                // operator, and "and" and "or" swap with their operands negated.
+                sb.Append(ConditionToGraphQLWhere(AsCondition(((UnaryExpression)expression).Operand), out leftCnt, !notFlag));
                 break;
             case ExpressionType.Or:
             case ExpressionType.OrElse:
-                sb.Append("or:[{");
-                sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
+                sb.Append(notFlag ? "and:[{" : "or:[{");
+                sb.Append(ConditionToGraphQLWhere(AsCondition(((BinaryExpression)expression).Left), out leftCnt, notFlag));
                 sb.Append("},{");
-                sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
+                sb.Append(ConditionToGraphQLWhere(AsCondition(((BinaryExpression)expression).Right), out rightCnt, notFlag));
                 sb.Append("}]");
                 break;
             case ExpressionType.And:
             case ExpressionType.AndAlso:
-                sb.Append("and:[{");
-                sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
+                sb.Append(notFlag ? "or:[{" : "and:[{");
+                sb.Append(ConditionToGraphQLWhere(AsCondition(((BinaryExpression)expression).Left), out leftCnt, notFlag));
                 sb.Append("},{");
-                sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
+                sb.Append(ConditionToGraphQLWhere(AsCondition(((BinaryExpression)expression).Right), out rightCnt, notFlag));
                 sb.Append("}]");
                 break;
             case ExpressionType.Call:
@@ -223,7 +231,7 @@ public static class SharedGraphQLExtensions
                 break;
             case ExpressionType.Equal:
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
-                sb.Append("eq:");
+                sb.Append(notFlag ? "neq:" : "eq:");
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
                 while (leftCnt + rightCnt-- > 0)
                 {
@@ -232,7 +240,7 @@ public static class SharedGraphQLExtensions
                 break;
             case ExpressionType.NotEqual:
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
-                sb.Append("neq:");
+                sb.Append(notFlag ? "eq:" : "neq:");
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
                 while (leftCnt + rightCnt-- > 0)
                 {
@@ -241,7 +249,7 @@ public static class SharedGraphQLExtensions
                 break;
             case ExpressionType.GreaterThan:
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
-                sb.Append("gt:");
+                sb.Append(notFlag ? "ngt:" : "gt:");
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
                 while (leftCnt + rightCnt-- > 0)
                 {
@@ -250,7 +258,7 @@ public static class SharedGraphQLExtensions
                 break;
             case ExpressionType.GreaterThanOrEqual:
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
-                sb.Append("gte:");
+                sb.Append(notFlag ? "ngte:" : "gte:");
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
                 while (leftCnt + rightCnt-- > 0)
                 {
@@ -259,7 +267,7 @@ public static class SharedGraphQLExtensions
                 break;
             case ExpressionType.LessThan:
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
-                sb.Append("lt:");
+                sb.Append(notFlag ? "nlt:" : "lt:");
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
                 while (leftCnt + rightCnt-- > 0)
                 {
@@ -268,7 +276,7 @@ public static class SharedGraphQLExtensions
                 break;
             case ExpressionType.LessThanOrEqual:
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Left, out leftCnt));
-                sb.Append("lte:");
+                sb.Append(notFlag ? "nlte:" : "lte:");
                 sb.Append(ConditionToGraphQLWhere(((BinaryExpression)expression).Right, out rightCnt));
                 while (leftCnt + rightCnt-- > 0)
                 {
@@ -319,9 +327,9 @@ public static class SharedGraphQLExtensions
                     }
                     else
                     {
-                        // Other values use their ToString under the current culture, so a decimal
-                        // may print with a comma in some cultures.
-                        sb.Append(value);
+                        // Other values, numbers above all, are written under the invariant culture,
+                        // so a decimal never prints with a comma.
+                        sb.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
                     }
                     endCnt++;
                     break;
@@ -354,7 +362,7 @@ public static class SharedGraphQLExtensions
                 }
                 else
                 {
-                    sb.Append(((ConstantExpression)expression).Value);
+                    sb.Append(Convert.ToString(((ConstantExpression)expression).Value, CultureInfo.InvariantCulture));
                 }
                 // A constant reports 1 just like an evaluated member. Together with the property
                 // side's count, this sets how many braces the comparison closes.
@@ -378,11 +386,12 @@ public static class SharedGraphQLExtensions
 
     /// <summary>
     /// Escapes backslash first so that the backslashes added for quotes and line breaks are not
-    /// doubled again; null gives an empty string.
+    /// doubled again; null gives an empty string. A date is written as ISO-8601, as the server's
+    /// date scalar reads it, whatever the current culture.
     /// </summary>
     private static string EscapeGraphQLString(object value)
     {
-        return value?.ToString()?.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r") ?? string.Empty;
+        return (value is IFormattable date and (DateTime or DateTimeOffset) ? date.ToString("O", CultureInfo.InvariantCulture) : value?.ToString())?.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r") ?? string.Empty;
     }
 
     /// <summary>

@@ -59,9 +59,18 @@ public abstract class TalletroGraphQLContext : NotifyPropertyChangeObject
           decimal _ => $"Decimal!",
           Uri _ => $"URL!",
           Enum e => $"{value.GetType().Name}!",
-          System.Collections.IEnumerable e => $"[{ConvertGraphQLTypeName((e as IEnumerable<object>)?.FirstOrDefault())}]",
+          System.Collections.IEnumerable e => $"[{ConvertGraphQLTypeName(e.Cast<object?>().FirstOrDefault() ?? ElementSample(e))}]",
           _ => $"{value.GetType().Name}Input!",
       };
+
+    /// <summary>
+    /// A value of the list's element type, so that a list of value types, or an empty list, still
+    /// declares the type of its elements.
+    /// </summary>
+    private static object? ElementSample(System.Collections.IEnumerable list)
+        => (list.GetType().GetElementType() ?? list.GetType().GetGenericArguments().FirstOrDefault()) is { IsAbstract: false } type
+            ? (type == typeof(string) ? "" : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type))
+            : null;
 
     public abstract (string, string) GetQuery();
 }
@@ -91,11 +100,12 @@ public class TalletroGraphQLContext<T> : TalletroGraphQLContext where T : ModelB
             SelectQuery = SharedGraphQLExtensions.ToGraphQLSelectString(Type);
         }
 
+        var includeQuery = IncludeQuery;
         if (IncludeStack.Count > 0)
         {
-            if (string.IsNullOrWhiteSpace(IncludeQuery))
+            if (string.IsNullOrWhiteSpace(includeQuery))
             {
-                IncludeQuery = "";
+                includeQuery = "";
             }
 
             // Stack.ToArray returns the newest entry first. Reversing it appends includes in the
@@ -107,17 +117,15 @@ public class TalletroGraphQLContext<T> : TalletroGraphQLContext where T : ModelB
             {
                 var includePath = "";
                 // Each include entry holds a format string plus a stack of nested path formats.
-                // Popping wraps the text built so far into the next format, so the last pushed
-                // path ends up innermost. For example, popping "b{{{0}}}" and then "a{{{0}}}"
-                // gives " a{ b{ }}". The pop also empties the stack, so a second call to GetQuery
-                // adds no nested text for that entry.
-                while (item.Item2.TryPop(out var path))
+                // Taking them newest first wraps the text built so far into the next format, so
+                // the last pushed path ends up innermost. For example, "b{{{0}}}" and then
+                // "a{{{0}}}" give " a{ b{ }}". The stacks are only read and the text is built
+                // afresh, so a second call to GetQuery gives the same query.
+                foreach (var path in item.Item2)
                 {
                     includePath = " " + string.Format(path, includePath);
                 }
-                // This appends to IncludeQuery and never resets it. Calling GetQuery again on the
-                // same context adds the outer include text a second time.
-                IncludeQuery += " " + string.Format(item.Item1, includePath);
+                includeQuery += " " + string.Format(item.Item1, includePath);
             }
         }
 
@@ -160,7 +168,7 @@ public class TalletroGraphQLContext<T> : TalletroGraphQLContext where T : ModelB
         var arguments = queryArguments.Count == 0 ? "" : $"({string.Join(" ", queryArguments)})";
         // The select and include text sit side by side inside the root field's braces. When
         // nothing is included, this leaves a trailing space.
-        var query = $"{fullQueryName}{arguments}{{{SelectQuery} {IncludeQuery}}}";
+        var query = $"{fullQueryName}{arguments}{{{SelectQuery} {includeQuery}}}";
 
         Serilog.Log.Debug(fullQueryName + " graphql query : " + query);
 
@@ -253,9 +261,9 @@ public class TalletroGraphQLContext<T> : TalletroGraphQLContext where T : ModelB
         {
             var (queryName, query) = GetQuery();
             var variableBuilder = new StringBuilder();
-            // The "query(...)" header is built only when Variables has entries. If every value is
-            // null, the header becomes an empty "query()".
-            if (Variables.Count > 0)
+            // The "query(...)" header is built only when a variable has a value, since an empty
+            // "query()" is not valid GraphQL.
+            if (Variables.Any(v => v.Value != null))
             {
                 variableBuilder.Append("query(");
                 variableBuilder.Append(string.Join(" ", Variables.Where(s => s.Value != null).Select(v => $"${v.Key}:{ConvertGraphQLTypeName(v.Value)}")));
@@ -263,15 +271,14 @@ public class TalletroGraphQLContext<T> : TalletroGraphQLContext where T : ModelB
             }
             var queryResult = await GraphQLClient.SendQueryAsync($"{variableBuilder}{{{query}}}", Variables);
 
-            // If the root field is missing or null in the response, the result is null and
-            // defaultValue is not returned.
+            // If the root field is missing or null in the response, defaultValue is returned.
             var result = queryResult[queryName]?.ToObject<T>();
 
             // Turns on change tracking only after deserialization, so filling the object from JSON
             // is not recorded as changes.
             result?.UseTraceDataChanges();
 
-            return result;
+            return result ?? defaultValue;
         }
         catch (Exception ex)
         {
@@ -285,9 +292,9 @@ public class TalletroGraphQLContext<T> : TalletroGraphQLContext where T : ModelB
 public class IncludeTalletroGraphQLContext<T, TProperty> : TalletroGraphQLContext<T> where T : ModelBase
 {
     /// <summary>
-    /// This calls the parameterless base constructor and then copies state. IncludeStack and
-    /// Variables are shared by reference, so includes added through this context also change the
-    /// source context. ArgumentNames is not copied.
+    /// This calls the parameterless base constructor and then copies state. IncludeStack,
+    /// Variables and ArgumentNames are shared by reference, so includes added through this
+    /// context also change the source context.
     /// </summary>
     public IncludeTalletroGraphQLContext(TalletroGraphQLContext<T> context)
     {
@@ -302,6 +309,7 @@ public class IncludeTalletroGraphQLContext<T, TProperty> : TalletroGraphQLContex
         IncludeQuery = context.IncludeQuery;
         IncludeStack = context.IncludeStack;
         Variables = context.Variables;
+        ArgumentNames = context.ArgumentNames;
     }
 }
 
@@ -309,8 +317,8 @@ public class IncludeTalletroGraphQLContext<T, TProperty> : TalletroGraphQLContex
 public class IncludeTalletroGraphQLPaginationContext<T, TProperty> : TalletroGraphQLPaginationContext<T> where T : ModelBase
 {
     /// <summary>
-    /// As with the non-paged include context, IncludeStack and Variables are shared by reference
-    /// and ArgumentNames is not copied. Connection is shared as well.
+    /// As with the non-paged include context, IncludeStack, Variables and ArgumentNames are shared
+    /// by reference. Connection is shared as well.
     /// </summary>
     public IncludeTalletroGraphQLPaginationContext(TalletroGraphQLPaginationContext<T> context)
     {
@@ -325,6 +333,7 @@ public class IncludeTalletroGraphQLPaginationContext<T, TProperty> : TalletroGra
         IncludeQuery = context.IncludeQuery;
         IncludeStack = context.IncludeStack;
         Variables = context.Variables;
+        ArgumentNames = context.ArgumentNames;
 
         First = context.First;
         Last = context.Last;
@@ -367,11 +376,12 @@ public class TalletroGraphQLPaginationContext<T> : TalletroGraphQLContext where 
             SelectQuery = SharedGraphQLExtensions.ToGraphQLSelectString(Type);
         }
 
+        var includeQuery = IncludeQuery;
         if (IncludeStack.Count > 0)
         {
-            if (string.IsNullOrWhiteSpace(IncludeQuery))
+            if (string.IsNullOrWhiteSpace(includeQuery))
             {
-                IncludeQuery = "";
+                includeQuery = "";
             }
 
             var array = IncludeStack.ToArray();
@@ -380,11 +390,11 @@ public class TalletroGraphQLPaginationContext<T> : TalletroGraphQLContext where 
             foreach (var item in array)
             {
                 var includePath = "";
-                while (item.Item2.TryPop(out var path))
+                foreach (var path in item.Item2)
                 {
                     includePath = " " + string.Format(path, includePath);
                 }
-                IncludeQuery += " " + string.Format(item.Item1, includePath);
+                includeQuery += " " + string.Format(item.Item1, includePath);
             }
         }
 
@@ -438,10 +448,10 @@ public class TalletroGraphQLPaginationContext<T> : TalletroGraphQLContext where 
         var arguments = queryArguments.Count == 0 ? "" : $"({string.Join(" ", queryArguments)})";
         // Edges repeat the same selection as nodes and add each node's cursor. They are requested
         // only when asked for.
-        var edge = WithEdge ? $"edges{{cursor node{{{SelectQuery} {IncludeQuery}}}}}" : "";
+        var edge = WithEdge ? $"edges{{cursor node{{{SelectQuery} {includeQuery}}}}}" : "";
         // pageInfo and totalCount are always requested, so that PaginationConnection can be filled
         // in.
-        var query = $"{fullQueryName}{arguments}{{nodes{{{SelectQuery} {IncludeQuery}}} pageInfo{{hasNextPage hasPreviousPage startCursor endCursor}} totalCount {edge}}}";
+        var query = $"{fullQueryName}{arguments}{{nodes{{{SelectQuery} {includeQuery}}} pageInfo{{hasNextPage hasPreviousPage startCursor endCursor}} totalCount {edge}}}";
 
         Serilog.Log.Debug(fullQueryName + " graphql query : " + query);
 
@@ -588,7 +598,7 @@ public class TalletroGraphQLPaginationContext<T> : TalletroGraphQLContext where 
             var (queryName, query) = GetQuery();
 
             var variableBuilder = new StringBuilder();
-            if (Variables.Count > 0)
+            if (Variables.Any(v => v.Value != null))
             {
                 variableBuilder.Append("query(");
                 variableBuilder.Append(string.Join(" ", Variables.Where(s => s.Value != null).Select(v => $"${v.Key}:{ConvertGraphQLTypeName(v.Value)}")));
