@@ -29,7 +29,7 @@ public class GraphQLClientTests(BizServerFixture server) : IClassFixture<BizServ
     {
         var client = await server.Seeded(("page-C", 1), ("page-A", 1), ("page-B", 0), ("page-D", 5));
         var context = client.GetItems<AppDefinition>()
-            .Where(x => x.AppId!.StartsWith("page-") && x.SortOrder < 5)
+            .Where(x => x.AppId!.StartsWith("page-") && !(x.SortOrder >= 5))
             .OrderBy(new SortInput(nameof(AppDefinition.SortOrder)), new SortInput(nameof(AppDefinition.AppId), SortEnumType.DESC))
             .Pagging(first: 2, withEdge: true);
 

@@ -84,10 +84,16 @@ public class IntOperationFilterInput
     public int? Gte { get; set; }
     public int? Lt { get; set; }
     public int? Lte { get; set; }
+    [GraphQLName("ngt")] public int? NotGt { get; set; }
+    [GraphQLName("ngte")] public int? NotGte { get; set; }
+    [GraphQLName("nlt")] public int? NotLt { get; set; }
+    [GraphQLName("nlte")] public int? NotLte { get; set; }
 
     public bool Matches(int value)
         => (Eq is null || value == Eq) && (Neq is null || value != Neq) && (Gt is null || value > Gt)
-            && (Gte is null || value >= Gte) && (Lt is null || value < Lt) && (Lte is null || value <= Lte);
+            && (Gte is null || value >= Gte) && (Lt is null || value < Lt) && (Lte is null || value <= Lte)
+            && (NotGt is null || !(value > NotGt)) && (NotGte is null || !(value >= NotGte))
+            && (NotLt is null || !(value < NotLt)) && (NotLte is null || !(value <= NotLte));
 }
 
 public enum SortEnumType { Asc, Desc }
