@@ -164,7 +164,7 @@ public static class SharedGraphQLExtensions
     /// </summary>
     public static string ToGraphQLFilterString<T>(this Expression<Func<T, bool>> condition)
     {
-        return ConditionToGraphQLWhere(AsCondition(condition?.Body), out int cnt, false);
+        return ConditionToGraphQLWhere(AsCondition(condition?.Body), out _, false);
     }
 
     /// <summary>
@@ -284,7 +284,7 @@ public static class SharedGraphQLExtensions
                 }
                 break;
             case ExpressionType.MemberAccess:
-                bool atleat2 =false;
+                bool pathReachesParameter = false;
                 Stack<string> members = new Stack<string>();
                 // Walks from the outer member down to the parameter and pushes each intermediate
                 // member, so x.A.B.C stacks B then A and later writes "a:{b:{c:{".
@@ -295,13 +295,13 @@ public static class SharedGraphQLExtensions
                     members.Push(m.Member.Name.ToCamelCase());
                     // Records whether the chain ends at the lambda parameter. A chain rooted at a
                     // captured closure ends at a constant instead and is treated as a value.
-                    atleat2 = m.Expression?.NodeType == ExpressionType.Parameter;
+                    pathReachesParameter = m.Expression?.NodeType == ExpressionType.Parameter;
                     endCnt++;
                 }
 
                 // A member that does not reach the parameter is a captured variable or a static
                 // member. It is evaluated now and its value is inlined, and it opens no braces.
-                if (!atleat2 && !(expression is MemberExpression && ((MemberExpression)expression).Expression?.NodeType == ExpressionType.Parameter))
+                if (!pathReachesParameter && !(expression is MemberExpression && ((MemberExpression)expression).Expression?.NodeType == ExpressionType.Parameter))
                 {
                     // Compiling and invoking the expression runs the captured getter each time a
                     // filter is built.
@@ -350,7 +350,7 @@ public static class SharedGraphQLExtensions
                 {
                     sb.Append("null");
                 }
-                else if (((ConstantExpression)expression).Type == typeof(string) || ((ConstantExpression)expression).Type == typeof(Guid) || ((ConstantExpression)expression).Type == typeof(Guid?) || ((ConstantExpression)expression).Type == typeof(DateTime) || ((ConstantExpression)expression).Type == typeof(DateTimeOffset) || ((ConstantExpression)expression).Type == typeof(TimeSpan) || ((ConstantExpression)expression).Type == typeof(DateTime?) || ((ConstantExpression)expression).Type == typeof(DateTimeOffset?) || ((ConstantExpression)expression).Type == typeof(TimeSpan?))
+                else if (expression.Type == typeof(string) || expression.Type == typeof(Guid) || expression.Type == typeof(Guid?) || expression.Type == typeof(DateTime) || expression.Type == typeof(DateTimeOffset) || expression.Type == typeof(TimeSpan) || expression.Type == typeof(DateTime?) || expression.Type == typeof(DateTimeOffset?) || expression.Type == typeof(TimeSpan?))
                 {
                     sb.Append("\"");
                     sb.Append(EscapeGraphQLString(((ConstantExpression)expression).Value));
