@@ -18,9 +18,6 @@ namespace GraphQL.Client.Extensions
 
         public void InsertItems<T>(IEnumerable<T>? items, bool addWithUpdate = false) where T : ModelBase
         {
-            var typeName = typeof(T).Name;
-            var pluraTypeName = typeName.ToPluralize();
-
             // The three filters are lazy Where queries; they are re-evaluated on each Any() and
             // again when the variables are serialized, so later changes to ModelState or to the
             // source collection affect what is sent.
@@ -59,13 +56,13 @@ namespace GraphQL.Client.Extensions
         public void AddItems<T>(IEnumerable<T>? items) where T : ModelBase
         {
             var typeName = typeof(T).Name;
-            var pluraTypeName = typeName.ToPluralize();
+            var pluralTypeName = typeName.ToPluralize();
 
             if (items != null && items.Any())
             {
                 // Key doubles as the variable name in the query, e.g. type Order pluralized to
                 // Orders gives "$addedOrders:[OrderInput]".
-                var key = $"added{pluraTypeName}";
+                var key = $"added{pluralTypeName}";
 
                 if (Items.TryGetValue(key, out var initItems))
                 {
@@ -78,7 +75,7 @@ namespace GraphQL.Client.Extensions
                 {
                     // Queries and Variables grow only on first sight of a key, so both lists stay
                     // in step with the Items keys.
-                    Queries.Add($"add{pluraTypeName}(items:${key})");
+                    Queries.Add($"add{pluralTypeName}(items:${key})");
                     Variables.Add($"${key}:[{typeName}Input]");
 
                     Items[key] = items;
@@ -89,11 +86,11 @@ namespace GraphQL.Client.Extensions
         public void DeleteItems<T>(IEnumerable<T>? items) where T : ModelBase
         {
             var typeName = typeof(T).Name;
-            var pluraTypeName = typeName.ToPluralize();
+            var pluralTypeName = typeName.ToPluralize();
 
             if (items != null && items.Any())
             {
-                var key = $"deleted{pluraTypeName}";
+                var key = $"deleted{pluralTypeName}";
 
                 if (Items.TryGetValue(key, out var initItems))
                 {
@@ -101,7 +98,7 @@ namespace GraphQL.Client.Extensions
                 }
                 else
                 {
-                    Queries.Add($"delete{pluraTypeName}(items:${key})");
+                    Queries.Add($"delete{pluralTypeName}(items:${key})");
                     Variables.Add($"${key}:[{typeName}Input]");
 
                     Items[key] = items;
@@ -112,14 +109,14 @@ namespace GraphQL.Client.Extensions
         public void UpdateItems<T>(IEnumerable<T>? items, bool addWithUpdate = false) where T : ModelBase
         {
             var typeName = typeof(T).Name;
-            var pluraTypeName = typeName.ToPluralize();
+            var pluralTypeName = typeName.ToPluralize();
 
             if (items != null && items.Any())
             {
                 // Plain updates and addOrUpdate get keys of their own, so records sent with
                 // addWithUpdate are never joined to a plain update and left uncreated.
-                var key = addWithUpdate ? $"addOrUpdated{pluraTypeName}" : $"updated{pluraTypeName}";
-                var value = addWithUpdate ? $"addOrUpdate{pluraTypeName}(items:${key})" : $"update{pluraTypeName}(items:${key})";
+                var key = addWithUpdate ? $"addOrUpdated{pluralTypeName}" : $"updated{pluralTypeName}";
+                var value = addWithUpdate ? $"addOrUpdate{pluralTypeName}(items:${key})" : $"update{pluralTypeName}(items:${key})";
 
                 if (Items.TryGetValue(key, out var initItems))
                 {
@@ -154,9 +151,7 @@ namespace GraphQL.Client.Extensions
         public Dictionary<string, int> GetResponseType()
         {
             // Every key maps to 0, giving one response field per mutation variable key.
-            var result = Items.ToDictionary(i => i.Key, i => 0);
-
-            return result;
+            return Items.ToDictionary(i => i.Key, i => 0);
         }
     }
 }
