@@ -58,7 +58,7 @@ public abstract class TalletroGraphQLContext : NotifyPropertyChangeObject
           long _ => $"Long!",
           decimal _ => $"Decimal!",
           Uri _ => $"URL!",
-          Enum e => $"{value.GetType().Name}!",
+          Enum _ => $"{value.GetType().Name}!",
           System.Collections.IEnumerable e => $"[{ConvertGraphQLTypeName(e.Cast<object?>().FirstOrDefault() ?? ElementSample(e))}]",
           _ => $"{value.GetType().Name}Input!",
       };
