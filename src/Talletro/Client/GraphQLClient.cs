@@ -248,23 +248,23 @@ namespace Talletro.Client
         /// </summary>
         public Task<bool?> SaveItem<T>(T item, bool addWithUpdate = false) where T : ModelBase
         {
-            GraphQLMutationBag items = new();
-            items.UpdateItems([item], addWithUpdate);
-            return SaveItems(items);
+            GraphQLMutationBag mutationBag = new();
+            mutationBag.UpdateItems([item], addWithUpdate);
+            return SaveItems(mutationBag);
         }
 
         public Task<bool?> SaveItems<T>(IEnumerable<T> items, bool addWithUpdate = false) where T : ModelBase
         {
-            GraphQLMutationBag items2 = new();
-            items2.InsertItems(items, addWithUpdate);
-            return SaveItems(items2);
+            GraphQLMutationBag mutationBag = new();
+            mutationBag.InsertItems(items, addWithUpdate);
+            return SaveItems(mutationBag);
         }
 
         public Task<bool?> DeleteItem<T>(T item) where T : ModelBase
         {
-            GraphQLMutationBag items = new();
-            items.DeleteItems([item]);
-            return SaveItems(items);
+            GraphQLMutationBag mutationBag = new();
+            mutationBag.DeleteItems([item]);
+            return SaveItems(mutationBag);
         }
 
         /// <summary>
@@ -280,10 +280,10 @@ namespace Talletro.Client
 
             try
             {
-                var (zip, parameter) = items.GetQueryString();
+                var (queryString, variableString) = items.GetQueryString();
 
                 // The operation name "update" must match the name in the mutation text built here.
-                var response = await Client.SendMutationAsync<object>($"mutation update({parameter}){{{zip}}}", items.GetVariables(), "update", () => { return items.GetResponseType(); }, cancellationTokenSource.Token);
+                var response = await Client.SendMutationAsync<object>($"mutation update({variableString}){{{queryString}}}", items.GetVariables(), "update", () => { return items.GetResponseType(); }, cancellationTokenSource.Token);
                 if (response.Errors?.Length > 0)
                 {
                     var innerException = new Exception(JsonConvert.SerializeObject(response.Errors));
@@ -294,8 +294,8 @@ namespace Talletro.Client
             {
                 // The query string is built again because the try block's local variables are not
                 // in scope in the catch block.
-                var (zip, parameter) = items.GetQueryString();
-                Log.Debug($"mutation update({parameter}){{{zip}}}");
+                var (queryString, variableString) = items.GetQueryString();
+                Log.Debug($"mutation update({variableString}){{{queryString}}}");
 
                 Log.Error(ex, "GraphQL SaveItems Exception");
                 throw;
