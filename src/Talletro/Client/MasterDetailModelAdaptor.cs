@@ -146,22 +146,22 @@ namespace Talletro.Client
                     {
                         newValue = default;
                     }
-                    var ce = new Client.CurrentItemChangingEventArgs<TMaster>();
-                    ce.OldValue = this._CurrentItem;
-                    ce.NewValue = newValue;
+                    var changingEventArgs = new Client.CurrentItemChangingEventArgs<TMaster>();
+                    changingEventArgs.OldValue = this._CurrentItem;
+                    changingEventArgs.NewValue = newValue;
                     // Handlers may set Cancel. The field and all later notifications then stay
                     // untouched.
-                    this.CurrentItemChanging?.Invoke(this, ce);
-                    if ((ce.Cancel != true))
+                    this.CurrentItemChanging?.Invoke(this, changingEventArgs);
+                    if ((changingEventArgs.Cancel != true))
                     {
                         // The field is assigned before CurrentItemChanged fires, so handlers and
                         // the detail reload read the new CurrentItem.
                         var old = this._CurrentItem;
                         this._CurrentItem = newValue;
-                        var ce1 = new Client.CurrentItemChangedEventArgs<TMaster>();
-                        ce1.OldValue = old;
-                        ce1.NewValue = this._CurrentItem;
-                        this.CurrentItemChanged?.Invoke(this, ce1);
+                        var changedEventArgs = new Client.CurrentItemChangedEventArgs<TMaster>();
+                        changedEventArgs.OldValue = old;
+                        changedEventArgs.NewValue = this._CurrentItem;
+                        this.CurrentItemChanged?.Invoke(this, changedEventArgs);
                         this.PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("CurrentItem"));
                         ((System.IInstantCommand)(this.RemoveCommand)).RaiseCanExecuteChanged();
                     }
@@ -766,20 +766,20 @@ namespace Talletro.Client
                     {
                         newValue = default;
                     }
-                    var ce = new Client.CurrentItemChangingEventArgs<TDetail>();
-                    ce.OldValue = this._CurrentDetailItem;
-                    ce.NewValue = newValue;
-                    this.CurrentDetailItemChanging?.Invoke(this, ce);
+                    var changingEventArgs = new Client.CurrentItemChangingEventArgs<TDetail>();
+                    changingEventArgs.OldValue = this._CurrentDetailItem;
+                    changingEventArgs.NewValue = newValue;
+                    this.CurrentDetailItemChanging?.Invoke(this, changingEventArgs);
                     // A cancelled change leaves the field untouched and raises neither the changed
                     // event nor PropertyChanged.
-                    if ((ce.Cancel != true))
+                    if ((changingEventArgs.Cancel != true))
                     {
                         var old = this._CurrentDetailItem;
                         this._CurrentDetailItem = newValue;
-                        var ce1 = new Client.CurrentItemChangedEventArgs<TDetail>();
-                        ce1.OldValue = old;
-                        ce1.NewValue = this._CurrentDetailItem;
-                        this.CurrentDetailItemChanged?.Invoke(this, ce1);
+                        var changedEventArgs = new Client.CurrentItemChangedEventArgs<TDetail>();
+                        changedEventArgs.OldValue = old;
+                        changedEventArgs.NewValue = this._CurrentDetailItem;
+                        this.CurrentDetailItemChanged?.Invoke(this, changedEventArgs);
                         this.PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("CurrentDetailItem"));
                         ((System.IInstantCommand)(this.RemoveDetailCommand)).RaiseCanExecuteChanged();
                     }

@@ -321,24 +321,24 @@ public class ModelAdaptor<TModel> : INotifyPropertyChanged, IValidatableObject, 
     {
         // A delegate returning null or an empty sequence adds and selects nothing, and leaves the
         // existing selection as it was.
-        IEnumerable<TModel>? newItem = Enumerable.Empty<TModel>();
+        IEnumerable<TModel>? newItems = Enumerable.Empty<TModel>();
 
         if (OnNewItemsDelegate is not null)
         {
-            newItem = OnNewItemsDelegate.Invoke();
+            newItems = OnNewItemsDelegate.Invoke();
         }
         else
         {
-            newItem = OnNewItems();
+            newItems = OnNewItems();
         }
 
         // The sequence is enumerated again below, so a generator such as OnNewItems builds new
         // instances on each pass and the records checked here are not the ones added.
-        if (newItem is not null && newItem.Any())
+        if (newItems is not null && newItems.Any())
         {
             SelectedItems.Clear();
 
-            foreach (TModel item in newItem)
+            foreach (TModel item in newItems)
             {
                 // When ItemsSource is null nothing is added, and the selection then rejects the
                 // records whose owner does not match.
