@@ -12,15 +12,15 @@ namespace Talletro.Client;
 public abstract class FileDialog : NotifyPropertyChangeObject
 {
     /// <summary>
-    /// Display an appHelper dialog.
+    /// Displays the dialog box.
     /// </summary>
-    /// <returns>true if the user clicks OK; false if the user cancels. If the result is true, console information for the selected file can be found in the <see cref="P:Microsoft.Win32.FileDialog.FileName" />, <see cref="P:Microsoft.Win32.FileDialog.FileNames" />, <see cref="P:Microsoft.Win32.FileDialog.SafeFileName" /> or <see cref="P:Microsoft.Win32.FileDialog.SafeFileNames" />  property of the dialog box.</returns>
+    /// <returns>true if the user clicks OK; false if the user cancels. If the result is true, information for the selected file can be found in the <see cref="P:Microsoft.Win32.FileDialog.FileName" />, <see cref="P:Microsoft.Win32.FileDialog.FileNames" />, <see cref="P:Microsoft.Win32.FileDialog.SafeFileName" /> or <see cref="P:Microsoft.Win32.FileDialog.SafeFileNames" />  property of the dialog box.</returns>
     public abstract Task<bool?> ShowDialogAsync();
 
     /// <summary>
-    /// Gets or sets a value indicating whether the appHelper automatically appends an extension to a file name if the user omits an extension.
+    /// Gets or sets a value indicating whether the dialog box automatically appends an extension to a file name if the user omits an extension.
     /// </summary>
-    /// <value>true if the appHelper automatically adds an extension to a file name if the user omits the extension; otherwise, false. The default value is false.</value>
+    /// <value>true if the dialog box automatically adds an extension to a file name if the user omits the extension; otherwise, false. The default value is false.</value>
     public bool AddExtension
     {
         // Each option is kept in the observable object's value store, so setting it raises a
@@ -31,9 +31,9 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether the appHelper displays a warning if the user specifies a file name that does not exist.
+    /// Gets or sets a value indicating whether the dialog box displays a warning if the user specifies a file name that does not exist.
     /// </summary>
-    /// <value>true if the appHelper displays a warning if the user specifies a file name that does not exist; otherwise, false. The default value is false.</value>
+    /// <value>true if the dialog box displays a warning if the user specifies a file name that does not exist; otherwise, false. The default value is false.</value>
     public virtual bool CheckFileExists
     {
         get => Get(false);
@@ -41,9 +41,9 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether the appHelper displays a warning if the user specifies a path that does not exist.
+    /// Gets or sets a value indicating whether the dialog box displays a warning if the user specifies a path that does not exist.
     /// </summary>
-    /// <value>true if the appHelper displays a warning when the user specifies a path that does not exist; otherwise, false. The default value is false.</value>
+    /// <value>true if the dialog box displays a warning when the user specifies a path that does not exist; otherwise, false. The default value is false.</value>
     public bool CheckPathExists
     {
         get => Get(false);
@@ -61,9 +61,9 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether the appHelper returns <see cref="P:System.IO.FileStream.SafeFileHandle" /> , otherwise returns as NTFS symbolic link.
+    /// Gets or sets a value indicating whether the dialog box returns <see cref="P:System.IO.FileStream.SafeFileHandle" /> , otherwise returns as NTFS symbolic link.
     /// </summary>
-    /// <value>true if the appHelper returns <see cref="P:System.IO.FileStream.SafeFileHandle" /> ; otherwise, false. The default value is false.</value>
+    /// <value>true if the dialog box returns <see cref="P:System.IO.FileStream.SafeFileHandle" /> ; otherwise, false. The default value is false.</value>
     public bool DereferenceLinks
     {
         get => Get(false);
@@ -73,7 +73,7 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     /// <summary>
     /// Gets or sets a string containing the full path of the file selected in a <see cref="O:Microsoft.Win32.FileDialog" />.
     /// </summary>
-    /// <value>A string that is the full path of the file selected in the appHelper. The default value is an empty string ("").</value>
+    /// <value>A string that is the full path of the file selected in the dialog box. The default value is an empty string ("").</value>
     public string FileName
     {
         get => Get(string.Empty);
@@ -102,9 +102,9 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     }
 
     /// <summary>
-    /// Gets or sets the initial directory displayed by the appHelper.
+    /// Gets or sets the initial directory displayed by the dialog box.
     /// </summary>
-    /// <value>The initial directory that is displayed by an appHelper. The default value is an empty string ("").</value>
+    /// <value>The initial directory that is displayed by a dialog box. The default value is an empty string ("").</value>
     public string InitialDirectory
     {
         get => Get(string.Empty);
@@ -112,9 +112,9 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     }
 
     /// <summary>
-    /// Gets or sets a string to be displayed in the title bar of the appHelper.
+    /// Gets or sets a string to be displayed in the title bar of the dialog box.
     /// </summary>
-    /// <value>The string displayed in the title bar of the appHelper. The default value is an empty string ("").</value>
+    /// <value>The string displayed in the title bar of the dialog box. The default value is an empty string ("").</value>
     public string Title
     {
         get => Get(string.Empty);
@@ -122,9 +122,9 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     }
 
     /// <summary>
-    /// Gets or sets a value indicating whether the appHelper accepts only valid Win32 file names.
+    /// Gets or sets a value indicating whether the dialog box accepts only valid Win32 file names.
     /// </summary>
-    /// <value>true if the appHelper accepts only valid Win32 file names; otherwise, false. The default value is false.</value>
+    /// <value>true if the dialog box accepts only valid Win32 file names; otherwise, false. The default value is false.</value>
     public bool ValidateNames
     {
         get => Get(false);
@@ -147,7 +147,7 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     /// <summary>
     /// Gets the file name and extension for the file selected in the dialog box. The file name does not include the path.
     /// </summary>
-    /// <value>The file name and extension for the file selected in the appHelper box. The default value is an empty string ("").</value>
+    /// <value>The file name and extension for the file selected in the dialog box. The default value is an empty string ("").</value>
     public string SafeFileName
     {
         get => Get(string.Empty);
@@ -157,7 +157,7 @@ public abstract class FileDialog : NotifyPropertyChangeObject
     /// <summary>
     /// Gets an array of the file names and extensions of the files selected in the dialog box. The file names do not include the path.
     /// </summary>
-    /// <value>An array of the file names and extensions of all selected files in the appHelper box. The default value is an empty string array ({""}).</value>
+    /// <value>An array of the file names and extensions of all selected files in the dialog box. The default value is an empty string array ({""}).</value>
     public string[] SafeFileNames
     {
         // This uses the same per-instance factory default as FileNames, a single empty entry.
