@@ -51,10 +51,10 @@ public abstract class BasicShell : Shell<Page>
     {
         // The development file is optional and added last, so it overrides any keys it shares
         // with the required appsettings.json.
-        var configurationBuilder = new ConfigurationBuilder()
+        var configuration = new ConfigurationBuilder()
             .AddJsonFile("appsettings.json", false, true)
-            .AddJsonFile("appsettings.Development.json", true, true);
-        var configuration = configurationBuilder.Build();
+            .AddJsonFile("appsettings.Development.json", true, true)
+            .Build();
         // The logger is set up before any other step so that failures while loading extensions
         // below can already be logged.
         Serilog.Log.Logger = new Serilog.LoggerConfiguration()

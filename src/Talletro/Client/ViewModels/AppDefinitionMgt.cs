@@ -58,11 +58,10 @@ public class AppDefinitionMgt : NotifyPropertyChangeObject, INotifyLoaded
 
     private async void Load()
     {
-        var outputModel = AppDefinitions;
         // Sorting by SortOrder then AppId makes rows with equal order keep a stable, repeatable
         // position after each reload.
-        outputModel.ItemsSource = await GraphQLClient.GetItems<AppDefinition>().OrderBy(new SortInput(nameof(AppDefinition.SortOrder)),
-                                                                                        new SortInput(nameof(AppDefinition.AppId))).Select();
+        AppDefinitions.ItemsSource = await GraphQLClient.GetItems<AppDefinition>().OrderBy(new SortInput(nameof(AppDefinition.SortOrder)),
+                                                                                           new SortInput(nameof(AppDefinition.AppId))).Select();
     }
 
     private async void Save()
